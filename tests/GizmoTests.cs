@@ -99,10 +99,11 @@ namespace BetterMechRank.Tests
         {
             Vector2 from = Portrait(Group(1)[0]);
             Rect target = world.Drawn("Portrait " + Group(1)[1].ThingID)[0];
-            world.Run(Invariant($"down {from.x} {from.y} 1"), "wait 0.3", Invariant($"drag {target.x + 5f} {target.y + 5f} 1"));
+            Vector2 to = new Vector2(target.x + 5f, target.y + 5f);
+            world.RightHold(from, to);
 
             Assert.Equal(new[] { new Rect(target.x, target.y, 2f, target.height) }, world.Drawn("RGBA(0.95, 0.82, 0.35, 1)"));
-            world.Run(Invariant($"up {target.x + 5f} {target.y + 5f} 1"));
+            world.Run(Invariant($"up {to.x} {to.y} 1"));
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.Linq;
 using HarmonyLib;
 using RimWorld;
-using UnityEngine;
-using Verse;
 using Xunit;
 
 namespace BetterMechRank.Tests

@@ -65,8 +65,10 @@ namespace BetterMechRank.Tests
 
         /// <summary>
         /// A right press held for the seconds given, by default past the 0.25 s that make it a drag,
-        /// moved to the target and released.
+        /// and moved to the target, not yet released.
         /// </summary>
-        public string RightDrag(Vector2 from, Vector2 to, float seconds = 0.3f) => Run(Invariant($"down {from.x} {from.y} 1"), Invariant($"wait {seconds}"), Invariant($"drag {to.x} {to.y} 1"), Invariant($"up {to.x} {to.y} 1"));
+        public string RightHold(Vector2 from, Vector2 to, float seconds = 0.3f) => Run(Invariant($"down {from.x} {from.y} 1"), Invariant($"wait {seconds}"), Invariant($"drag {to.x} {to.y} 1"));
+
+        public string RightDrag(Vector2 from, Vector2 to, float seconds = 0.3f) => RightHold(from, to, seconds) + Run(Invariant($"up {to.x} {to.y} 1"));
     }
 }
