@@ -41,8 +41,8 @@ namespace BetterMechRank
 		private const float RightDragHoldSeconds = 0.25f;
 		/// <summary>
 		/// The single pending right-drag, shared by all gizmos drawn through this class. A right
-		/// press on a portrait sets it, and only a right release that lands inside a gizmo's rect
-		/// clears it.
+		/// press on a portrait sets it, and a right release clears it: inside a gizmo's rect at
+		/// once, elsewhere at the next event.
 		/// </summary>
 		private static ControlGroupDragState dragState;
 
@@ -313,14 +313,22 @@ namespace BetterMechRank
 		/// The gizmo that receives the right release becomes the drop target, since every gizmo
 		/// sees the shared state. A drag event activates the drag once 0.25 s of real time has
 		/// passed since the press, and drag events are consumed only after that. A release outside
-		/// this rect is left for other gizmos. Inside the rect, an active drag moves the mech, and
-		/// the state is cleared either way. So a quick right click never moves anything.
+		/// this rect is left for other gizmos, and marks the drag released. Inside the rect, an
+		/// active drag moves the mech, and the state is cleared either way. So a quick right click
+		/// never moves anything.
 		/// </summary>
 		private static void HandlePortraitDrag(MechanitorControlGroupGizmo gizmo, MechanitorControlGroup controlGroup, Rect gizmoRect, List<PortraitHitbox> hitboxes)
 		{
 			Event current = Event.current;
 			if (dragState == null)
 			{
+				return;
+			}
+			// A right release that no gizmo took, for example over the map, ends the drag at the
+			// next event.
+			if (dragState.Released && current.type != EventType.MouseUp)
+			{
+				dragState = null;
 				return;
 			}
 			if (current.type == EventType.MouseDrag && current.button == 1)
@@ -341,6 +349,7 @@ namespace BetterMechRank
 			}
 			if (!gizmoRect.Contains(current.mousePosition))
 			{
+				dragState.Released = true;
 				return;
 			}
 			if (dragState.Active)
@@ -365,6 +374,13 @@ namespace BetterMechRank
 			{
 				return;
 			}
+			// A right release that no gizmo took, for example over the map, ends the drag at the
+			// next event.
+			if (dragState.Released && current.type != EventType.MouseUp)
+			{
+				dragState = null;
+				return;
+			}
 			if (current.type == EventType.MouseDrag && current.button == 1)
 			{
 				if (!dragState.Active && Time.realtimeSinceStartup - dragState.StartTime >= RightDragHoldSeconds)
@@ -381,6 +397,7 @@ namespace BetterMechRank
 			{
 				if (!gizmoRect.Contains(current.mousePosition))
 				{
+					dragState.Released = true;
 					return;
 				}
 				if (dragState.Active)
@@ -564,7 +581,7 @@ namespace BetterMechRank
 		/// <summary>
 		/// Records a right press on a portrait: the group and mech the drag started from, and the
 		/// real time used for the 0.25 s hold. Active turns true at most once, on the first drag
-		/// event after the hold.
+		/// event after the hold. Released turns true when the right release lands outside a gizmo.
 		/// </summary>
 		private class ControlGroupDragState
 		{
@@ -573,6 +590,7 @@ namespace BetterMechRank
 			public readonly Vector2 StartMousePosition;
 			public readonly float StartTime;
 			public bool Active;
+			public bool Released;
 			public ControlGroupDragState(MechanitorControlGroup sourceGroup, Pawn pawn, Vector2 startMousePosition)
 			{
 				SourceGroup = sourceGroup;

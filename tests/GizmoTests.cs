@@ -92,6 +92,10 @@ namespace BetterMechRank.Tests
             Assert.Equal(new[] { first, militor, second }, Group(1));
             Assert.Empty(Group(2));
             Assert.Equal(new[] { hauler }, Group(4));
+
+            world.RightDrag(Portrait(first), new Vector2(700f, 500f));
+            world.Click(world.At("(NoMechs)"), 1);
+            Assert.Equal(new[] { first, militor, second }, Group(1));
         }
 
         [Fact]
