@@ -272,7 +272,8 @@ namespace BetterMechRank
 
         /// <summary>
         /// Items listed in the saved order are sorted by their saved index, and listed items come
-        /// before unlisted ones. Example: saved ["b","a"] with items [a, c, b] gives b, a, c.
+        /// before unlisted ones, which keep their default order. Example: saved ["b","a"] with items
+        /// [a, c, b] gives b, a, c.
         /// Nothing happens when there is no save data or the order is empty.
         /// </summary>
         private static void ApplySavedOrder<T>(List<T> items, string contextKey, Func<T, string> keyGetter)
@@ -299,6 +300,8 @@ namespace BetterMechRank
                 }
             }
 
+            // List.Sort is not stable, so unlisted items fall back to their default positions.
+            List<T> defaultOrder = new List<T>(items);
             items.Sort((a, b) =>
             {
                 bool aHas = indexByKey.TryGetValue(keyGetter(a), out int aIndex);
@@ -318,7 +321,7 @@ namespace BetterMechRank
                     return 1;
                 }
 
-                return 0;
+                return defaultOrder.IndexOf(a).CompareTo(defaultOrder.IndexOf(b));
             });
         }
     }
