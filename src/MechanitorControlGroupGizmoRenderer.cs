@@ -81,6 +81,12 @@ namespace BetterMechRank
 			Text.Font = GameFont.Small;
 			Text.Anchor = TextAnchor.UpperLeft;
 			Rect labelRect = DrawGroupLabel(gizmo, controlGroup, innerRect, mechs);
+			// A right release that no gizmo took, for example over the map, ends the drag at the
+			// next event, before either drop handler sees it.
+			if (dragState != null && dragState.Released && Event.current.type != EventType.MouseUp)
+			{
+				dragState = null;
+			}
 			// An empty group draws only its placeholder. It can still take a drop, which places
 			// the dragged mech at the end of the group.
 			if (mechs.Count <= 0)
@@ -324,13 +330,6 @@ namespace BetterMechRank
 			{
 				return;
 			}
-			// A right release that no gizmo took, for example over the map, ends the drag at the
-			// next event.
-			if (dragState.Released && current.type != EventType.MouseUp)
-			{
-				dragState = null;
-				return;
-			}
 			if (current.type == EventType.MouseDrag && current.button == 1)
 			{
 				if (!dragState.Active && Time.realtimeSinceStartup - dragState.StartTime >= RightDragHoldSeconds)
@@ -372,13 +371,6 @@ namespace BetterMechRank
 			Event current = Event.current;
 			if (dragState == null)
 			{
-				return;
-			}
-			// A right release that no gizmo took, for example over the map, ends the drag at the
-			// next event.
-			if (dragState.Released && current.type != EventType.MouseUp)
-			{
-				dragState = null;
 				return;
 			}
 			if (current.type == EventType.MouseDrag && current.button == 1)
