@@ -119,28 +119,28 @@ namespace BetterMechRank
 
 		private static Rect DrawGroupLabel(MechanitorControlGroupGizmo gizmo, MechanitorControlGroup controlGroup, Rect innerRect, List<Pawn> mechs)
 		{
-			Rect result = innerRect;
+			Rect labelRect = innerRect;
 			// The plural label is used when merged groups exist. This group's index comes first,
 			// then each merged index in ascending order, for example "Groups 1, 3, 4". SortBy
 			// reorders the gizmo's own merged list in place.
-			TaggedString taggedString = (TaggedString)((!MergedControlGroups(gizmo).NullOrEmpty() ? "Groups".Translate() : "Group".Translate()) + " ") + controlGroup.Index.ToString();
-			List<MechanitorControlGroup> list = MergedControlGroups(gizmo);
-			if (!list.NullOrEmpty())
+			TaggedString label = (TaggedString)((!MergedControlGroups(gizmo).NullOrEmpty() ? "Groups".Translate() : "Group".Translate()) + " ") + controlGroup.Index.ToString();
+			List<MechanitorControlGroup> mergedGroups = MergedControlGroups(gizmo);
+			if (!mergedGroups.NullOrEmpty())
 			{
-				list.SortBy((MechanitorControlGroup group) => group.Index);
-				for (int i = 0; i < list.Count; i++)
+				mergedGroups.SortBy((MechanitorControlGroup group) => group.Index);
+				for (int i = 0; i < mergedGroups.Count; i++)
 				{
-					taggedString += ", " + list[i].Index;
+					label += ", " + mergedGroups[i].Index;
 				}
 			}
 			// The returned rect shrinks to the truncated text's size, so only the text itself
 			// highlights and takes clicks.
-			taggedString = taggedString.Truncate(innerRect.width);
-			Vector2 vector = Text.CalcSize(taggedString);
-			result.width = vector.x;
-			result.height = vector.y;
-			Widgets.Label(result, taggedString);
-			return result;
+			label = label.Truncate(innerRect.width);
+			Vector2 labelSize = Text.CalcSize(label);
+			labelRect.width = labelSize.x;
+			labelRect.height = labelSize.y;
+			Widgets.Label(labelRect, label);
+			return labelRect;
 		}
 
 		private static List<MechanitorControlGroup> MergedControlGroups(MechanitorControlGroupGizmo gizmo)
@@ -179,16 +179,16 @@ namespace BetterMechRank
 		private static bool DrawRechargeButton(MechanitorControlGroupGizmo gizmo, MechanitorControlGroup controlGroup, Rect rect)
 		{
 			// A 26 px square at the top-right, inset 6 px from the gizmo's edges.
-			Rect rect2 = new Rect(rect.x + rect.width - 26f - 6f, rect.y + 6f, 26f, 26f);
-			Widgets.DrawTextureFitted(rect2, PowerIcon, 1f);
-			if (gizmo.Disabled || !Mouse.IsOver(rect2))
+			Rect buttonRect = new Rect(rect.x + rect.width - 26f - 6f, rect.y + 6f, 26f, 26f);
+			Widgets.DrawTextureFitted(buttonRect, PowerIcon, 1f);
+			if (gizmo.Disabled || !Mouse.IsOver(buttonRect))
 			{
 				return false;
 			}
-			Widgets.DrawHighlight(rect2);
+			Widgets.DrawHighlight(buttonRect);
 			// Returns true whenever the button is hovered and enabled, clicked or not, so
 			// DrawTooltip hides the group tooltip over it.
-			if (Widgets.ButtonInvisible(rect2))
+			if (Widgets.ButtonInvisible(buttonRect))
 			{
 				Find.WindowStack.Add(new Dialog_RechargeSettings(controlGroup));
 			}
@@ -199,13 +199,13 @@ namespace BetterMechRank
 		{
 			// Sits directly left of the recharge button. It only draws and reports hover; Draw
 			// turns a mouse-down here into OpenedFloatMenu.
-			Rect rect2 = new Rect(rect.x + rect.width - 52f - 6f, rect.y + 6f, 26f, 26f);
-			Widgets.DrawTextureFitted(rect2, controlGroup.WorkMode.uiIcon, 1f);
-			if (gizmo.Disabled || !Mouse.IsOver(rect2))
+			Rect buttonRect = new Rect(rect.x + rect.width - 52f - 6f, rect.y + 6f, 26f, 26f);
+			Widgets.DrawTextureFitted(buttonRect, controlGroup.WorkMode.uiIcon, 1f);
+			if (gizmo.Disabled || !Mouse.IsOver(buttonRect))
 			{
 				return false;
 			}
-			Widgets.DrawHighlight(rect2);
+			Widgets.DrawHighlight(buttonRect);
 			return true;
 		}
 
@@ -217,36 +217,36 @@ namespace BetterMechRank
 		/// </summary>
 		private static List<PortraitHitbox> CalculatePortraitHitboxes(MechanitorControlGroup controlGroup, Rect portraitArea)
 		{
-			List<Pawn> mechsForReading = controlGroup.MechsForReading;
-			List<PortraitHitbox> list = new List<PortraitHitbox>();
-			if (mechsForReading.Count <= 0)
+			List<Pawn> mechs = controlGroup.MechsForReading;
+			List<PortraitHitbox> hitboxes = new List<PortraitHitbox>();
+			if (mechs.Count <= 0)
 			{
-				return list;
+				return hitboxes;
 			}
-			float num = portraitArea.height;
-			int num2 = 1;
-			int num3 = 1;
-			for (float num4 = portraitArea.height; num4 >= 1f; num4 -= 1f)
+			float size = portraitArea.height;
+			int columns = 1;
+			int rows = 1;
+			for (float candidateSize = portraitArea.height; candidateSize >= 1f; candidateSize -= 1f)
 			{
-				num2 = Mathf.Max(1, Mathf.FloorToInt(portraitArea.width / num4));
-				num3 = Mathf.Max(1, Mathf.FloorToInt(portraitArea.height / num4));
-				if (num2 * num3 >= mechsForReading.Count)
+				columns = Mathf.Max(1, Mathf.FloorToInt(portraitArea.width / candidateSize));
+				rows = Mathf.Max(1, Mathf.FloorToInt(portraitArea.height / candidateSize));
+				if (columns * rows >= mechs.Count)
 				{
-					num = num4;
+					size = candidateSize;
 					break;
 				}
 			}
-			float num5 = (portraitArea.width - ((float)num2 * num)) / 2f;
-			float num6 = (portraitArea.height - ((float)num3 * num)) / 2f;
-			for (int i = 0; i < mechsForReading.Count; i++)
+			float offsetX = (portraitArea.width - ((float)columns * size)) / 2f;
+			float offsetY = (portraitArea.height - ((float)rows * size)) / 2f;
+			for (int i = 0; i < mechs.Count; i++)
 			{
 				// Filled row by row: mech i goes to row i / columns and column i % columns.
-				int num7 = i / num2;
-				int num8 = i % num2;
-				Rect rect = new Rect(portraitArea.x + (float)num8 * num + num5, portraitArea.y + (float)num7 * num + num6, num, num);
-				list.Add(new PortraitHitbox(controlGroup, mechsForReading[i], rect, i));
+				int row = i / columns;
+				int column = i % columns;
+				Rect rect = new Rect(portraitArea.x + (float)column * size + offsetX, portraitArea.y + (float)row * size + offsetY, size, size);
+				hitboxes.Add(new PortraitHitbox(controlGroup, mechs[i], rect, i));
 			}
-			return list;
+			return hitboxes;
 		}
 
 		private static void DrawPortraits(MechanitorControlGroup controlGroup, List<PortraitHitbox> hitboxes)
@@ -256,10 +256,10 @@ namespace BetterMechRank
 				PortraitHitbox portraitHitbox = hitboxes[i];
 				Pawn pawn = portraitHitbox.Pawn;
 				Vector2 size = portraitHitbox.Rect.size;
-				float customZ = pawn.kindDef.controlGroupPortraitZoom;
+				float zoom = pawn.kindDef.controlGroupPortraitZoom;
 				// Renders the mech facing east at the hitbox size, zoomed by its kind's
 				// control-group portrait zoom.
-				RenderTexture image = PortraitsCache.Get(pawn, size, Rot4.East, default(Vector3), customZ);
+				RenderTexture image = PortraitsCache.Get(pawn, size, Rot4.East, default(Vector3), zoom);
 				if (!controlGroup.Tracker.ControlledPawns.Contains(pawn))
 				{
 					Widgets.DrawRectFast(portraitHitbox.Rect, UncontrolledMechBackgroundColor);
@@ -448,9 +448,9 @@ namespace BetterMechRank
 		/// </summary>
 		private static bool ShouldInsertAfter(Rect targetRect, Vector2 mousePosition)
 		{
-			float value = Mathf.InverseLerp(targetRect.xMin, targetRect.xMax, mousePosition.x);
-			float value2 = Mathf.InverseLerp(targetRect.yMin, targetRect.yMax, mousePosition.y);
-			return value2 > 0.5f || value > 0.5f;
+			float across = Mathf.InverseLerp(targetRect.xMin, targetRect.xMax, mousePosition.x);
+			float down = Mathf.InverseLerp(targetRect.yMin, targetRect.yMax, mousePosition.y);
+			return down > 0.5f || across > 0.5f;
 		}
 
 		/// <summary>
@@ -468,16 +468,16 @@ namespace BetterMechRank
 				return;
 			}
 			assignedMechs.Remove(assignedMech);
-			int num = assignedMechs.Count;
+			int insertIndex = assignedMechs.Count;
 			if (targetPawn != null)
 			{
-				int num2 = assignedMechs.FindIndex((AssignedMech mech) => mech.pawn == targetPawn);
-				if (num2 >= 0)
+				int targetIndex = assignedMechs.FindIndex((AssignedMech mech) => mech.pawn == targetPawn);
+				if (targetIndex >= 0)
 				{
-					num = num2 + (insertAfter ? 1 : 0);
+					insertIndex = targetIndex + (insertAfter ? 1 : 0);
 				}
 			}
-			assignedMechs.Insert(Mathf.Clamp(num, 0, assignedMechs.Count), assignedMech);
+			assignedMechs.Insert(Mathf.Clamp(insertIndex, 0, assignedMechs.Count), assignedMech);
 		}
 
 		private static void MoveAcrossGroups(MechanitorControlGroup targetGroup, Pawn draggedPawn, Pawn targetPawn, bool insertAfter)
@@ -493,16 +493,16 @@ namespace BetterMechRank
 				return;
 			}
 			assignedMechs.Remove(assignedMech);
-			int num = assignedMechs.Count;
+			int insertIndex = assignedMechs.Count;
 			if (targetPawn != null)
 			{
-				int num2 = assignedMechs.FindIndex((AssignedMech mech) => mech.pawn == targetPawn);
-				if (num2 >= 0)
+				int targetIndex = assignedMechs.FindIndex((AssignedMech mech) => mech.pawn == targetPawn);
+				if (targetIndex >= 0)
 				{
-					num = num2 + (insertAfter ? 1 : 0);
+					insertIndex = targetIndex + (insertAfter ? 1 : 0);
 				}
 			}
-			assignedMechs.Insert(Mathf.Clamp(num, 0, assignedMechs.Count), assignedMech);
+			assignedMechs.Insert(Mathf.Clamp(insertIndex, 0, assignedMechs.Count), assignedMech);
 		}
 
 		/// <summary>
@@ -522,9 +522,9 @@ namespace BetterMechRank
 			{
 				return;
 			}
-			bool flag = ShouldInsertAfter(portraitHitbox.Rect, Event.current.mousePosition);
-			Rect position = flag ? new Rect(portraitHitbox.Rect.xMax - 1f, portraitHitbox.Rect.y, 2f, portraitHitbox.Rect.height) : new Rect(portraitHitbox.Rect.x, portraitHitbox.Rect.y, 2f, portraitHitbox.Rect.height);
-			Widgets.DrawBoxSolid(position, DropLineColor);
+			bool insertAfter = ShouldInsertAfter(portraitHitbox.Rect, Event.current.mousePosition);
+			Rect lineRect = insertAfter ? new Rect(portraitHitbox.Rect.xMax - 1f, portraitHitbox.Rect.y, 2f, portraitHitbox.Rect.height) : new Rect(portraitHitbox.Rect.x, portraitHitbox.Rect.y, 2f, portraitHitbox.Rect.height);
+			Widgets.DrawBoxSolid(lineRect, DropLineColor);
 		}
 
 		private static void DrawTooltip(MechanitorControlGroupGizmo gizmo, MechanitorControlGroup controlGroup, Rect rect, bool overRecharge)
@@ -539,10 +539,10 @@ namespace BetterMechRank
 				{
 					string text = ColoredText.Colorize("ControlGroup".Translate() + " #" + controlGroup.Index.ToString(), ColoredText.TipSectionTitleColor) + "\n\n";
 					text = text + ColoredText.Colorize("CurrentMechWorkMode".Translate() + ": " + controlGroup.WorkMode.LabelCap, ColoredText.TipSectionTitleColor) + "\n" + controlGroup.WorkMode.description + "\n\n";
-					IEnumerable<string> values = from mech in controlGroup.MechsForReading
+					IEnumerable<string> mechLines = from mech in controlGroup.MechsForReading
 						where mech.needs?.energy != null
 						select (mech.LabelCap + " (" + mech.needs.energy.CurLevelPercentage.ToStringPercent() + " " + "EnergyLower".Translate() + ")").Resolve();
-					text = text + ColoredText.Colorize("AssignedMechs".Translate(), ColoredText.TipSectionTitleColor) + "\n" + values.ToLineList(" - ");
+					text = text + ColoredText.Colorize("AssignedMechs".Translate(), ColoredText.TipSectionTitleColor) + "\n" + mechLines.ToLineList(" - ");
 					if (gizmo.Disabled && !gizmo.disabledReason.NullOrEmpty())
 					{
 						text += ColoredText.Colorize("\n\n" + "DisabledCommand".Translate() + ": " + gizmo.disabledReason, ColorLibrary.RedReadable);
