@@ -68,8 +68,8 @@ namespace BetterMechRank
 			gizmo.disabledReason = canControlMechs.Reason;
 			// The height is fixed at 75 px, and the width is 130 px unless the caller allows less.
 			// Contracting by 6 px on each side gives a 118×63 inner rect at full width.
-			Rect rect = new Rect(topLeft.x, topLeft.y, Mathf.Min(130f, maxWidth), 75f);
-			Rect innerRect = rect.ContractedBy(6f);
+			Rect rect = new Rect(topLeft.x, topLeft.y, Mathf.Min(Width, maxWidth), 75f);
+			Rect innerRect = rect.ContractedBy(InRectPadding);
 			bool mouseOverControlGroup = Mouse.IsOver(innerRect);
 			List<Pawn> mechs = controlGroup.MechsForReading;
 			// Grayscale when the gizmo is disabled, in low light or empty. A null material draws
@@ -105,7 +105,7 @@ namespace BetterMechRank
 			bool interactWithWorkButton = DrawWorkModeButton(gizmo, controlGroup, rect);
 			// Portraits sit below the 26 px button row plus a 4 px gap, which leaves 118×33 at
 			// full size.
-			Rect portraitArea = new Rect(innerRect.x, innerRect.y + 26f + 4f, innerRect.width, innerRect.height - 26f - 4f);
+			Rect portraitArea = new Rect(innerRect.x, innerRect.y + IconButtonSize + 4f, innerRect.width, innerRect.height - IconButtonSize - 4f);
 			List<PortraitHitbox> hitboxes = CalculatePortraitHitboxes(controlGroup, portraitArea);
 			DrawPortraits(controlGroup, hitboxes);
 			HandlePortraitDrag(gizmo, controlGroup, rect, hitboxes);
@@ -179,7 +179,7 @@ namespace BetterMechRank
 		private static bool DrawRechargeButton(MechanitorControlGroupGizmo gizmo, MechanitorControlGroup controlGroup, Rect rect)
 		{
 			// A 26 px square at the top-right, inset 6 px from the gizmo's edges.
-			Rect buttonRect = new Rect(rect.x + rect.width - 26f - 6f, rect.y + 6f, 26f, 26f);
+			Rect buttonRect = new Rect(rect.x + rect.width - IconButtonSize - InRectPadding, rect.y + InRectPadding, IconButtonSize, IconButtonSize);
 			Widgets.DrawTextureFitted(buttonRect, PowerIcon, 1f);
 			if (gizmo.Disabled || !Mouse.IsOver(buttonRect))
 			{
@@ -199,7 +199,7 @@ namespace BetterMechRank
 		{
 			// Sits directly left of the recharge button. It only draws and reports hover; Draw
 			// turns a mouse-down here into OpenedFloatMenu.
-			Rect buttonRect = new Rect(rect.x + rect.width - 52f - 6f, rect.y + 6f, 26f, 26f);
+			Rect buttonRect = new Rect(rect.x + rect.width - 52f - InRectPadding, rect.y + InRectPadding, IconButtonSize, IconButtonSize);
 			Widgets.DrawTextureFitted(buttonRect, controlGroup.WorkMode.uiIcon, 1f);
 			if (gizmo.Disabled || !Mouse.IsOver(buttonRect))
 			{
