@@ -111,7 +111,7 @@ namespace BetterMechRank
 
             // Coordinates are truncated to whole pixels, and the scroll area starts just below the
             // header row.
-            Rect outRect = new Rect((float)(int)position.x, (float)(int)(position.y + cachedHeaderHeight), (float)(int)cachedSize.x, (float)(int)(cachedSize.y - cachedHeaderHeight));
+            Rect outRect = new Rect((int)position.x, (int)(position.y + cachedHeaderHeight), (int)cachedSize.x, (int)(cachedSize.y - cachedHeaderHeight));
             // The view holds the full content height, so content taller than the clamped window
             // can be scrolled.
             Rect viewRect = new Rect(0f, 0f, outRect.width - 16f, contentHeight);
@@ -141,8 +141,8 @@ namespace BetterMechRank
             int usedWidth = 0;
             for (int i = 0; i < columns.Count; i++)
             {
-                int width = i != columns.Count - 1 ? (int)cachedColumnWidths[i] : (int)(columnAreaWidth - (float)usedWidth);
-                Rect headerRect = new Rect((float)((int)position.x + usedWidth), (float)(int)position.y, (float)width, (float)(int)cachedHeaderHeight);
+                int width = i != columns.Count - 1 ? (int)cachedColumnWidths[i] : (int)(columnAreaWidth - usedWidth);
+                Rect headerRect = new Rect((int)position.x + usedWidth, (int)position.y, width, (int)cachedHeaderHeight);
                 columns[i].Worker.DoHeader(headerRect, table);
                 usedWidth += width;
             }
@@ -359,7 +359,7 @@ namespace BetterMechRank
 
             // Height is capped at the screen height minus fixed margins. The 53 and 12 subtracted
             // here are added back by the window-size postfix.
-            float maxHeight = (float)UI.screenHeight - 35f - 53f - 12f;
+            float maxHeight = UI.screenHeight - 35f - 53f - 12f;
             return Mathf.Clamp(contentHeight, 0f, maxHeight);
         }
 
@@ -431,10 +431,10 @@ namespace BetterMechRank
             int usedWidth = 0;
             for (int i = 0; i < columns.Count; i++)
             {
-                int width = i != columns.Count - 1 ? (int)cachedColumnWidths[i] : (int)(columnAreaWidth - (float)usedWidth);
+                int width = i != columns.Count - 1 ? (int)cachedColumnWidths[i] : (int)(columnAreaWidth - usedWidth);
                 // Cells start at x = 0 because they are drawn in scroll-view coordinates, unlike
                 // the headers.
-                Rect cellRect = new Rect((float)usedWidth, row.Rect.y, width, row.Rect.height);
+                Rect cellRect = new Rect(usedWidth, row.Rect.y, width, row.Rect.height);
                 columns[i].Worker.DoCell(cellRect, row.Pawn, table);
                 usedWidth += width;
             }

@@ -33,7 +33,7 @@ namespace BetterMechRank
 		/// Translucent red, drawn behind the portraits of mechs that the tracker does not currently
 		/// control.
 		/// </summary>
-		private static readonly Color UncontrolledMechBackgroundColor = new Color32(byte.MaxValue, 25, 25, 55);
+		private static readonly Color UncontrolledMechBackgroundColor = new Color32(255, 25, 25, 55);
 		private static readonly Color DropLineColor = new Color(0.95f, 0.82f, 0.35f);
 		private const int InRectPadding = 6;
 		private const float Width = 130f;
@@ -75,7 +75,7 @@ namespace BetterMechRank
 			// Grayscale when the gizmo is disabled, in low light or empty. A null material draws
 			// normally.
 			Material material = (gizmo.Disabled || parms.lowLight || mechs.Count <= 0) ? TexUI.GrayscaleGUI : null;
-			Color color = (GUI.color = (parms.lowLight ? Command.LowLightBgColor : Color.white));
+			GUI.color = parms.lowLight ? Command.LowLightBgColor : Color.white;
 			GenUI.DrawTextureWithMaterial(rect, parms.shrunk ? Command.BGTexShrunk : Command.BGTex, material);
 			GUI.color = Color.white;
 			Text.Font = GameFont.Small;
@@ -123,7 +123,7 @@ namespace BetterMechRank
 			// The plural label is used when merged groups exist. This group's index comes first,
 			// then each merged index in ascending order, for example "Groups 1, 3, 4". SortBy
 			// reorders the gizmo's own merged list in place.
-			TaggedString label = (TaggedString)((!MergedControlGroups(gizmo).NullOrEmpty() ? "Groups".Translate() : "Group".Translate()) + " ") + controlGroup.Index.ToString();
+			TaggedString label = (!MergedControlGroups(gizmo).NullOrEmpty() ? "Groups".Translate() : "Group".Translate()) + " " + controlGroup.Index.ToString();
 			List<MechanitorControlGroup> mergedGroups = MergedControlGroups(gizmo);
 			if (!mergedGroups.NullOrEmpty())
 			{
@@ -236,14 +236,14 @@ namespace BetterMechRank
 					break;
 				}
 			}
-			float offsetX = (portraitArea.width - ((float)columns * size)) / 2f;
-			float offsetY = (portraitArea.height - ((float)rows * size)) / 2f;
+			float offsetX = (portraitArea.width - columns * size) / 2f;
+			float offsetY = (portraitArea.height - rows * size) / 2f;
 			for (int i = 0; i < mechs.Count; i++)
 			{
 				// Filled row by row: mech i goes to row i / columns and column i % columns.
 				int row = i / columns;
 				int column = i % columns;
-				Rect rect = new Rect(portraitArea.x + (float)column * size + offsetX, portraitArea.y + (float)row * size + offsetY, size, size);
+				Rect rect = new Rect(portraitArea.x + column * size + offsetX, portraitArea.y + row * size + offsetY, size, size);
 				hitboxes.Add(new PortraitHitbox(controlGroup, mechs[i], rect, i));
 			}
 			return hitboxes;
@@ -276,7 +276,7 @@ namespace BetterMechRank
 				}
 				if (Find.Selector.IsSelected(pawn))
 				{
-					SelectionDrawerUtility.DrawSelectionOverlayOnGUI(pawn, portraitHitbox.Rect, 0.8f / Mathf.Max(1f, (float)hitboxes.Count), 20f);
+					SelectionDrawerUtility.DrawSelectionOverlayOnGUI(pawn, portraitHitbox.Rect, 0.8f / Mathf.Max(1f, hitboxes.Count), 20f);
 				}
 			}
 			// Drawn after every portrait, so the insertion line sits on top of them.
@@ -531,7 +531,7 @@ namespace BetterMechRank
 		{
 			// The group tooltip is skipped while any float menu is open, and while the recharge
 			// button is hovered.
-			if ((Find.WindowStack.FloatMenu == null) & !overRecharge)
+			if (Find.WindowStack.FloatMenu == null && !overRecharge)
 			{
 				// The text is built only when the tip is shown. Mechs without an energy need are
 				// left out of the list, and the fixed number serves as the tooltip's id.
