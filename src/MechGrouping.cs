@@ -301,7 +301,12 @@ namespace BetterMechRank
             }
 
             // List.Sort is not stable, so unlisted items fall back to their default positions.
-            List<T> defaultOrder = new List<T>(items);
+            Dictionary<T, int> defaultIndexByItem = new Dictionary<T, int>();
+            for (int i = 0; i < items.Count; i++)
+            {
+                defaultIndexByItem[items[i]] = i;
+            }
+
             items.Sort((a, b) =>
             {
                 bool aHas = indexByKey.TryGetValue(keyGetter(a), out int aIndex);
@@ -321,7 +326,7 @@ namespace BetterMechRank
                     return 1;
                 }
 
-                return defaultOrder.IndexOf(a).CompareTo(defaultOrder.IndexOf(b));
+                return defaultIndexByItem[a].CompareTo(defaultIndexByItem[b]);
             });
         }
     }
